@@ -1,0 +1,39 @@
+using Newtonsoft.Json;
+using DalnoVia.Library;
+using DalnoVia.App.Library;
+using System.Timers;
+using DalnoVia.App;
+
+namespace DalnoVia.App.Model
+{
+    /// <summary>
+    /// Envelope for user responses; code follows the same meaning as the other APIs (0 success,
+    /// 30001 expired login).
+    /// </summary>
+    public class UserApiData
+    {
+        public int code { get; set; }
+        public string message { get; set; }
+        public UserData data { get; set; }
+    }
+
+    public struct UserData
+    {
+        public int user_id { get; set; }
+        public string email { get; set; }
+        public int email_verified { get; set; }
+        public string token { get; set; }
+        public int vip_time { get; set; }
+        public string vip_time_text { get; set; }
+        public string vip_level { get; set; }
+        public string vip_level_node { get; set; }
+        public int is_guest { get; set; }
+        /// <summary>
+        /// Flow counters are long so values beyond the int range still deserialize.
+        /// </summary>
+        public long flow_cycle_used { get; set; }
+        public long flow_cycle_total { get; set; }
+        public int flow_cycle_reset_day { get; set; }
+        public string flow_cycle_left_text { get; set; }
+    }
+}
