@@ -118,6 +118,16 @@ namespace DalnoVia.App.Model
     }
 
     /// <summary>
+    /// Response envelope: code 0 means success, 30001 an expired login.
+    /// </summary>
+    public struct NodeApiData
+    {
+        public int code { get; set; }
+        public string message { get; set; }
+        public NodeData data { get; set; }
+    }
+
+    /// <summary>
     /// Shape of the node list payload; rows may be null.
     /// </summary>
     public struct NodeData

@@ -7,6 +7,41 @@ using DalnoVia.App;
 namespace DalnoVia.App.Model
 {
     /// <summary>
+    /// Fetches the bound account's user info.
+    /// </summary>
+    public class UserApi
+    {
+        public static string ApiPath = "/user/info/get";
+        public static string Method = "GET";
+
+        /// <summary>
+        /// Returns true for any JSON response; code 0 replaces config.user and 30001 clears
+        /// tokenIsValid.
+        /// </summary>
+        public static bool GetApiData(LocalConfig config)
+        {
+            var respone = DalnoVia.App.Library.Api.Get(UserApi.ApiPath, config, 3);
+            if (respone.IsSuccess && respone.IsJson)
+            {
+                UserApiData userApiData = JsonConvert.DeserializeObject<UserApiData>(respone.Body);
+                if (userApiData.code == 0)
+                {
+                    config.user = userApiData.data;
+                }
+                else if (userApiData.code == 30001)
+                {
+                    config.tokenIsValid = false;
+                }
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+    }
+
+    /// <summary>
     /// Envelope for user responses; code follows the same meaning as the other APIs (0 success,
     /// 30001 expired login).
     /// </summary>
