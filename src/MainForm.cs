@@ -413,6 +413,7 @@ namespace DalnoVia
                     {
                         CloseVpn(true);
                     }
+                    CheckTokenStatus();
                 }
 
                 ShowUserInfo();
@@ -1191,7 +1192,7 @@ namespace DalnoVia
 
         private void SetTelegramProxyItem_Click(object sender, EventArgs e)
         {
-            Process.Start("tg://socks?server=127.0.0.1&port=" + Global.socks5LocalPort.ToString() + "&user=&pass=");
+            Tools.OpenUrlByExplorer("tg://socks?server=127.0.0.1&port=" + Global.socks5LocalPort.ToString() + "&user=&pass=");
         }
         /// <summary>
         /// 设置选项窗口化

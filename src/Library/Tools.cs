@@ -80,7 +80,11 @@ namespace DalnoVia.Library
         {
             try
             {
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                // Mono's shell execute does not hand URLs on, so off Windows xdg-open is asked directly.
+                ProcessStartInfo startInfo = Environment.OSVersion.Platform == PlatformID.Unix
+                    ? new ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false }
+                    : new ProcessStartInfo(url) { UseShellExecute = true };
+                Process.Start(startInfo);
             }
             catch (Exception ex)
             {
