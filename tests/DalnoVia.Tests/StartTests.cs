@@ -85,10 +85,10 @@ namespace DalnoVia.Tests
             Mutex first = Global.mutexObj;
 
             Main();
-            Main("dalnovia://login?token=unknown-token");
-
-            first.Dispose();
             Global.mutexObj.Dispose();
+            Main("dalnovia://login?token=unknown-token");
+            Global.mutexObj.Dispose();
+            first.Dispose();
             Assert.True(Harness.Seen("西部世界VPN 已经运行"));
             Assert.True(Harness.Seen("客户端账号已失效，请重新绑定"));
             Assert.True(Harness.WaitFor(() => Harness.Opened().Contains("/login/auth")));
