@@ -26,20 +26,21 @@ namespace DalnoVia.Tests
 
         private static void Menu(string keys)
         {
+            Thread.Sleep(1000);
             Xdotool("mousemove " + (int.Parse(screen[0]) - 12) + " 12 click 3");
             Thread.Sleep(1500);
             Xdotool("key " + keys);
         }
 
         /// <summary>
-        /// Message boxes open in the middle of the screen with their default button focused.
+        /// Clicks the button of the message box that the program shows, once it is there.
         /// </summary>
-        private static void AnswerBox()
+        private static void Press(string button)
         {
-            Thread.Sleep(1500);
-            Xdotool("mousemove " + int.Parse(screen[0]) / 2 + " " + int.Parse(screen[1]) / 2);
-            Thread.Sleep(300);
-            Xdotool("key Return");
+            string window = "";
+            Assert.True(Harness.WaitFor(() => (window = Xdotool("search --onlyvisible --name ^" + button + "$").Trim()) != "", 30), button);
+            Xdotool("mousemove --window " + window.Split('\n')[0] + " 5 5 click 1");
+            Assert.True(Harness.WaitFor(() => Xdotool("search --onlyvisible --name ^" + button + "$").Trim() == "", 30), button);
         }
 
         [Fact]
@@ -50,22 +51,23 @@ namespace DalnoVia.Tests
             Process app = Process.Start(new ProcessStartInfo("mono", "DalnoVia.exe") { WorkingDirectory = Tools.GetExePath(), UseShellExecute = false });
             try
             {
-                Assert.True(Harness.WaitFor(() => Harness.Config("log.txt").Contains("Main exe start up"), 30));
+                Assert.True(Harness.WaitFor(() => Harness.Config("log.txt").Contains("Main exe start up"), 30), "start");
                 Thread.Sleep(3000);
 
                 Menu("Down Down Down Return");
-                AnswerBox();
-                Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("tun on"), 30));
-                Assert.True(TunServiceTests.IsRunning());
+                Press("Yes");
+                Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("tun on"), 30), "规则模式");
+                Assert.True(TunServiceTests.IsRunning(), "service");
 
                 Menu("Up Up Up Up Up Return");
-                AnswerBox();
-                Assert.True(Harness.WaitFor(() => !TunServiceManager.IsInstalled(), 30));
-                AnswerBox();
+                Press("Yes");
+                Press("OK");
+                Assert.False(TunServiceManager.IsInstalled(), "卸载 TUN 服务");
 
                 Menu("Up Return");
-                AnswerBox();
-                Assert.True(app.WaitForExit(10000));
+                Press("Yes");
+                // Mono may take some 40 s to end: its finalizer waits on a tray icon's window.
+                Assert.True(app.WaitForExit(60000), "退出");
             }
             finally
             {
