@@ -201,6 +201,16 @@ namespace DalnoVia.Tests
             return root;
         }
 
+        internal static string Xdotool(string arguments)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
         internal static int Run(string arguments)
         {
             using (Process process = Process.Start(new ProcessStartInfo("mono", "DalnoVia.exe " + arguments)

@@ -7,29 +7,20 @@ using Xunit;
 namespace DalnoVia.Tests
 {
     /// <summary>
-    /// The program as a user runs it, for what needs DalnoVia.exe as the running exe: its icon in a
-    /// tray (trayer), the menu opened with a right click and worked with the keys (xdotool).
+    /// The program as a user runs it, for what needs DalnoVia.exe as the running exe or real input:
+    /// its icon in a tray (trayer), the menu opened with a right click and worked with the keys and
+    /// the mouse wheel (xdotool).
     /// </summary>
     public class RealRunTests : AppTest
     {
-        private static string Xdotool(string arguments)
-        {
-            using (Process process = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
-        }
-
-        private static readonly string[] screen = Xdotool("getdisplaygeometry").Trim().Split(' ');
+        private static readonly int width = int.Parse(Harness.Xdotool("getdisplaygeometry").Split(' ')[0]);
 
         private static void Menu(string keys)
         {
-            Thread.Sleep(1000);
-            Xdotool("mousemove " + (int.Parse(screen[0]) - 12) + " 12 click 3");
+            Thread.Sleep(2000);
+            Harness.Xdotool("mousemove " + (width - 12) + " 12 click 3");
             Thread.Sleep(1500);
-            Xdotool("key " + keys);
+            Harness.Xdotool("key " + keys);
         }
 
         /// <summary>
@@ -38,13 +29,13 @@ namespace DalnoVia.Tests
         private static void Press(string button)
         {
             string window = "";
-            Assert.True(Harness.WaitFor(() => (window = Xdotool("search --onlyvisible --name ^" + button + "$").Trim()) != "", 30), button);
-            Xdotool("mousemove --window " + window.Split('\n')[0] + " 5 5 click 1");
-            Assert.True(Harness.WaitFor(() => Xdotool("search --onlyvisible --name ^" + button + "$").Trim() == "", 30), button);
+            Assert.True(Harness.WaitFor(() => (window = Harness.Xdotool("search --onlyvisible --name ^" + button + "$").Trim()) != "", 30), button);
+            Harness.Xdotool("mousemove --window " + window.Split('\n')[0] + " 5 5 click 1");
+            Assert.True(Harness.WaitFor(() => Harness.Xdotool("search --onlyvisible --name ^" + button + "$").Trim() == "", 30), button);
         }
 
         [Fact]
-        public void TrayMenuInstallsTheTunServiceUninstallsItAndExits()
+        public void TrayMenuWheelsToANodeInstallsTheTunServiceUninstallsItAndExits()
         {
             Harness.Bind("free-token");
             Process tray = Process.Start("trayer", "--edge top --align right --widthtype request --height 24");
@@ -54,9 +45,15 @@ namespace DalnoVia.Tests
                 Assert.True(Harness.WaitFor(() => Harness.Config("log.txt").Contains("Main exe start up"), 30), "start");
                 Thread.Sleep(3000);
 
+                Menu("Down Down Down Down Down Down Down Right");
+                Harness.Xdotool("click 5");
+                Harness.Xdotool("click 5");
+                Harness.Xdotool("key Return");
+                Assert.True(Harness.WaitFor(() => ConfigManager.GetConfig().currentNodeConfig.index == 1), "节点 (mouse wheel)");
+
                 Menu("Down Down Down Return");
                 Press("Yes");
-                Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("tun on"), 30), "规则模式");
+                Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("tun on, proxy 127.0.0.1:20002"), 30), "规则模式");
                 Assert.True(TunServiceTests.IsRunning(), "service");
 
                 Menu("Up Up Up Up Up Return");
