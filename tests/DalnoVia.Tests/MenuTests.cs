@@ -115,6 +115,10 @@ namespace DalnoVia.Tests
 
             Entry(nodes, "[未解锁] 洛杉矶 VIP 正常").PerformClick();
             Assert.True(Harness.WaitFor(() => Harness.Opened().Contains("/recharge")));
+            Process core = Core();
+            Entry(nodes, "东京 01 空闲").PerformClick();
+            Harness.Pump(500);
+            Assert.Same(core, Core());
 
             Entry(nodes, "新加坡 02 拥挤").PerformClick();
             Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("proxy 127.0.0.1:20002")));
