@@ -30,6 +30,14 @@ namespace DalnoVia.Tests
             return Harness.Field<Process>(typeof(VpnService), "core");
         }
 
+        private static void AssertShownAndSaved(MainForm form, string icon, bool open, ProxyType mode)
+        {
+            Assert.Same(Harness.Field<Icon>(typeof(MainForm), icon), form.VpnIcon.Icon);
+            LocalConfig stored = ConfigManager.GetConfig();
+            Assert.Equal(open, stored.vpnIsOpen);
+            Assert.Equal(mode, stored.proxy_type);
+        }
+
         [Fact]
         public void ManualModeRunsTheCoreOnTheSettingsPort()
         {
@@ -39,10 +47,7 @@ namespace DalnoVia.Tests
 
             Assert.False(Core().HasExited);
             Assert.Contains("listen '127.0.0.1' mixed-port 1080 port 1081, tun off, proxy 127.0.0.1:20001", Harness.Config("ww_mihomo.log"));
-            Assert.Same(Harness.Field<Icon>(typeof(MainForm), "openIcon"), form.VpnIcon.Icon);
-            LocalConfig stored = ConfigManager.GetConfig();
-            Assert.True(stored.vpnIsOpen);
-            Assert.Equal(ProxyType.MANUAL, stored.proxy_type);
+            AssertShownAndSaved(form, "openIcon", true, ProxyType.MANUAL);
         }
 
         [Fact]
@@ -56,10 +61,7 @@ namespace DalnoVia.Tests
 
             Assert.True(core.HasExited);
             Assert.StartsWith("disabled ", Harness.Config("tun-service.state"));
-            Assert.Same(Harness.Field<Icon>(typeof(MainForm), "closeIcon"), form.VpnIcon.Icon);
-            LocalConfig stored = ConfigManager.GetConfig();
-            Assert.False(stored.vpnIsOpen);
-            Assert.Equal(ProxyType.DIRECT, stored.proxy_type);
+            AssertShownAndSaved(form, "closeIcon", false, ProxyType.DIRECT);
         }
 
         [Fact]

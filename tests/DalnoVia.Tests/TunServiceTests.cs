@@ -9,6 +9,23 @@ namespace DalnoVia.Tests
 {
     public class TunServiceTests : AppTest
     {
+        private readonly string folder = Path.Combine(Harness.Bin, "service");
+        private readonly string config;
+        private readonly string state;
+
+        /// <summary>
+        /// A core config naming a proxy, and the state file saying enabled.
+        /// </summary>
+        public TunServiceTests()
+        {
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            Directory.CreateDirectory(folder);
+            config = Path.Combine(folder, "mihomo-tun.yaml");
+            state = Path.Combine(folder, "tun-service.state");
+            File.WriteAllText(config, "proxies:\n  - name: PROXY\n    server: 127.0.0.1\n    port: 20001\n");
+            File.WriteAllText(state, "enabled 1");
+        }
+
         internal static bool IsRunning()
         {
             return (bool)typeof(TunServiceManager).GetMethod("IsRunning", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -17,13 +34,6 @@ namespace DalnoVia.Tests
         [Fact]
         public void ServiceSwitchesInstallStartAndUninstallThroughSc()
         {
-            string folder = Path.Combine(Harness.Bin, "service");
-            Directory.CreateDirectory(folder);
-            string config = Path.Combine(folder, "mihomo-tun.yaml");
-            string state = Path.Combine(folder, "tun-service.state");
-            File.WriteAllText(config, "proxies:\n  - name: PROXY\n    server: 127.0.0.1\n    port: 20001\n");
-            File.WriteAllText(state, "enabled 1");
-
             Assert.Equal(0, Harness.Run("--install-tun-service \"" + Tools.GetTempPath("ww_mihomo.exe") + "\" \"" + config + "\" \"" + state + "\""));
             Assert.True(TunServiceManager.IsInstalled());
             Assert.True(Harness.WaitFor(() => File.Exists(Path.Combine(folder, "ww_mihomo.log"))));
@@ -44,13 +54,6 @@ namespace DalnoVia.Tests
         [Fact]
         public void ServiceFollowsTheStateFileAndAnswersDisable()
         {
-            string folder = Path.Combine(Harness.Bin, "handshake");
-            Directory.CreateDirectory(folder);
-            string config = Path.Combine(folder, "mihomo-tun.yaml");
-            string state = Path.Combine(folder, "tun-service.state");
-            File.WriteAllText(config, "proxies:\n  - name: PROXY\n    server: 127.0.0.1\n    port: 20001\n");
-            File.Delete(Path.Combine(folder, "ww_mihomo.log"));
-            File.WriteAllText(state, "enabled 1");
             CalriRaTunService service = new CalriRaTunService(Tools.GetTempPath("ww_mihomo.exe"), config, state);
             MethodInfo onStart = typeof(CalriRaTunService).GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance);
             MethodInfo onStop = typeof(CalriRaTunService).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance);
