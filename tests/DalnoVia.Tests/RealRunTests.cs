@@ -35,7 +35,7 @@ namespace DalnoVia.Tests
         }
 
         [Fact]
-        public void TrayMenuWheelsToANodeInstallsTheTunServiceUninstallsItAndExits()
+        public void TrayMenuInstallsTheTunServiceUninstallsItWheelsToANodeAndExits()
         {
             Harness.Bind("free-token");
             Process tray = Process.Start("trayer", "--edge top --align right --widthtype request --height 24");
@@ -45,21 +45,22 @@ namespace DalnoVia.Tests
                 Assert.True(Harness.WaitFor(() => Harness.Config("log.txt").Contains("Main exe start up"), 30), "start");
                 Thread.Sleep(3000);
 
-                Menu("Down Down Down Down Down Down Down Right");
-                Harness.Xdotool("click 5");
-                Harness.Xdotool("click 5");
-                Harness.Xdotool("key Return");
-                Assert.True(Harness.WaitFor(() => ConfigManager.GetConfig().currentNodeConfig.index == 1), "节点 (mouse wheel)");
-
                 Menu("Down Down Down Return");
                 Press("Yes");
-                Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("tun on, proxy 127.0.0.1:20002"), 30), "规则模式");
+                Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("tun on, proxy 127.0.0.1:20001"), 30), "规则模式");
                 Assert.True(TunServiceTests.IsRunning(), "service");
 
                 Menu("Up Up Up Up Up Return");
                 Press("Yes");
                 Press("OK");
                 Assert.False(TunServiceManager.IsInstalled(), "卸载 TUN 服务");
+
+                // The VPN is off now: choosing a node starts nothing.
+                Menu("Down Down Down Down Down Down Down Right");
+                Harness.Xdotool("click 5");
+                Harness.Xdotool("click 5");
+                Harness.Xdotool("key Return");
+                Assert.True(Harness.WaitFor(() => ConfigManager.GetConfig().currentNodeConfig.index == 1), "节点 (mouse wheel)");
 
                 Menu("Up Return");
                 Press("Yes");
