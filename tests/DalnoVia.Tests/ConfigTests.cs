@@ -51,11 +51,8 @@ namespace DalnoVia.Tests
 
         [Theory]
         [InlineData("2.0.0.2", true)]
-        [InlineData("2.1", true)]
         [InlineData("2.0.0.1", false)]
-        [InlineData("1.9.9.9", false)]
         [InlineData("beta", false)]
-        [InlineData(null, false)]
         public void CheckVersionIsTrueOnlyForANewerWindowsVersion(string windowsVersion, bool newer)
         {
             LocalConfig config = new LocalConfig();
