@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.ServiceProcess;
 using System.Text;
 using System.Threading;
@@ -298,7 +299,14 @@ namespace DalnoVia.Component
 
         internal static int Install(string mihomoPath, string configPath, string statePath)
         {
-            string binaryPath = Quote(Application.ExecutablePath) + " --tun-service " + Quote(mihomoPath) + " " + Quote(configPath) + " " + Quote(statePath);
+            // The service runs with system rights, so it runs copies of this program and the core
+            // kept in Program Files, where only administrators can write.
+            string serviceFolder = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), "DalnoVia");
+            Directory.CreateDirectory(serviceFolder);
+            string exeName = Path.GetFileName(Application.ExecutablePath);
+            foreach (string file in Directory.GetFiles(Tools.GetExePath(), "*.dll").Concat(Directory.GetFiles(Tools.GetExePath(), exeName + "*")).Concat(new string[] { mihomoPath }))
+                File.Copy(file, Path.Combine(serviceFolder, Path.GetFileName(file)), true);
+            string binaryPath = Quote(Path.Combine(serviceFolder, exeName)) + " --tun-service " + Quote(Path.Combine(serviceFolder, Path.GetFileName(mihomoPath))) + " " + Quote(configPath) + " " + Quote(statePath);
             int exitCode = RunSc("create", ServiceName, "binPath=", binaryPath, "start=", "auto", "DisplayName=", "DalnoVia TUN Service");
             if (exitCode == 1073) exitCode = RunSc("config", ServiceName, "binPath=", binaryPath, "start=", "auto", "DisplayName=", "DalnoVia TUN Service");
             if (exitCode != 0) return exitCode;
@@ -355,6 +363,8 @@ namespace DalnoVia.Component
         private volatile bool stopping;
         private Process core;
         private string lastState = string.Empty;
+        private string lastError;
+        private readonly object coreLock = new object();
 
         internal CalriRaTunService(string mihomoPath, string configPath, string statePath)
         {
@@ -374,8 +384,12 @@ namespace DalnoVia.Component
 
         protected override void OnStop()
         {
-            stopping = true;
-            StopCore();
+            // Under the lock, so the watcher cannot start a core after this stops it.
+            lock (coreLock)
+            {
+                stopping = true;
+                StopCore();
+            }
             if (worker != null) worker.Join(3000);
         }
 
@@ -409,9 +423,13 @@ namespace DalnoVia.Component
                     {
                         if (core == null || core.HasExited) RestartCore();
                     }
+                    lastError = null;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    // Logged once while the same failure repeats every pass.
+                    if (ex.Message != lastError) Tools.SaveLog(ex.Message, ex);
+                    lastError = ex.Message;
                 }
                 Thread.Sleep(500);
             }
@@ -419,17 +437,20 @@ namespace DalnoVia.Component
 
         private void RestartCore()
         {
-            StopCore();
-            if (!File.Exists(mihomoPath) || !File.Exists(configPath)) return;
-            core = Process.Start(new ProcessStartInfo
+            lock (coreLock)
             {
-                FileName = mihomoPath,
-                Arguments = "-d " + Quote(Path.GetDirectoryName(configPath)) + " -f " + Quote(configPath),
-                WorkingDirectory = Path.GetDirectoryName(configPath),
-                UseShellExecute = false,
-                CreateNoWindow = true,
-                WindowStyle = ProcessWindowStyle.Hidden
-            });
+                StopCore();
+                if (stopping || !File.Exists(mihomoPath) || !File.Exists(configPath)) return;
+                core = Process.Start(new ProcessStartInfo
+                {
+                    FileName = mihomoPath,
+                    Arguments = "-d " + Quote(Path.GetDirectoryName(configPath)) + " -f " + Quote(configPath),
+                    WorkingDirectory = Path.GetDirectoryName(configPath),
+                    UseShellExecute = false,
+                    CreateNoWindow = true,
+                    WindowStyle = ProcessWindowStyle.Hidden
+                });
+            }
         }
 
         private void StopCore()

@@ -43,6 +43,7 @@ namespace DalnoVia.Tests
                 Process.Start("chmod", "+x \"" + Path.Combine(Bin, name) + "\"").WaitForExit();
             }
             Environment.SetEnvironmentVariable("PATH", Bin + ":" + Path.Combine(Repo, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("ProgramFiles", Path.Combine(Bin, "programs"));
 
             int port = FreePort();
             Root = "http://127.0.0.1:" + port;

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -37,6 +38,10 @@ namespace DalnoVia.Tests
             Assert.Equal(0, Harness.Run("--install-tun-service \"" + Tools.GetTempPath("ww_mihomo.exe") + "\" \"" + config + "\" \"" + state + "\""));
             Assert.True(TunServiceManager.IsInstalled());
             Assert.True(Harness.WaitFor(() => File.Exists(Path.Combine(folder, "ww_mihomo.log"))));
+            // The service runs the copies kept in Program Files, not the files of the user's folder.
+            string copies = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), "DalnoVia");
+            string pid = File.ReadAllText(Path.Combine(Path.GetTempPath(), "sc-stand-in", TunServiceManager.ServiceName, "pid")).Trim();
+            Assert.Contains(copies + "/DalnoVia.exe\0--tun-service\0" + copies + "/ww_mihomo.exe\0", File.ReadAllText("/proc/" + pid + "/cmdline"));
 
             using (Process stop = Process.Start("sc.exe", "stop " + TunServiceManager.ServiceName))
             {
