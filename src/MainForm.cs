@@ -160,8 +160,9 @@ namespace DalnoVia
         {
             var cancelTokenSource = new CancellationTokenSource();
             CancellationToken token = cancelTokenSource.Token;
-            TaskCancelSources.Add(cancelTokenSource);
-            Task.Run(action, token);
+            lock (TaskCancelSources) TaskCancelSources.Add(cancelTokenSource);
+            // A finished task's source is taken out of the list and released.
+            Task.Run(action, token).ContinueWith(task => { lock (TaskCancelSources) { TaskCancelSources.Remove(cancelTokenSource); cancelTokenSource.Dispose(); } });
         }
         private bool CheckTokenStatus()
         {
@@ -250,11 +251,13 @@ namespace DalnoVia
                 do
                 {
                     Interlocked.Exchange(ref menuRefreshPending, 0);
-                    localConfig = ConfigManager.GetConfig();
-                    this.PostToUi(delegate ()
+                    // Reloaded on the UI thread, between the menu's own changes, so none of them
+                    // is made to a copy that this pass then replaces.
+                    this.Invoke(new MethodInvoker(delegate ()
                     {
+                        localConfig = ConfigManager.GetConfig();
                         ApplyProxyModeSelectionFromConfig();
-                    });
+                    }));
                     //加载用户信息
                     UpdateUserInfo();
 
@@ -266,6 +269,7 @@ namespace DalnoVia
             }
             catch (Exception e)
             {
+                Tools.SaveLog("菜单刷新失败", e);
             }
             finally
             {
@@ -625,7 +629,7 @@ namespace DalnoVia
             // the old account.
             CloseVpnForAccountChange();
             //取消所有任务
-            foreach (var item in TaskCancelSources)
+            lock (TaskCancelSources) foreach (var item in TaskCancelSources)
             {
                 item.Cancel();
             }
@@ -717,11 +721,8 @@ namespace DalnoVia
             {
                 if (localConfig.vpnIsOpen && IsAccountBound())
                 {
-                    RunTaskWithToken(() =>
-                    {
-                        VpnService.Restart();
-                    });
-                   
+                    // On this thread, so a failed restart reaches the catch instead of the balloon.
+                    VpnService.Restart();
                     VpnIcon.ShowBalloonTip(500, "", "节点成功切换至: \n" + e.ClickedItem.Text, ToolTipIcon.Info);
                 }
 
@@ -930,7 +931,7 @@ namespace DalnoVia
             }));
 
             //取消所有任务
-            foreach (var item in TaskCancelSources)
+            lock (TaskCancelSources) foreach (var item in TaskCancelSources)
             {
                 item.Cancel();
             }
@@ -1205,6 +1206,7 @@ namespace DalnoVia
             {
                 UserSettings UserSettingForm = new UserSettings(this);
                 UserSettingForm.ShowDialog();
+                UserSettingForm.Dispose();
             }
         }
 
@@ -1252,7 +1254,7 @@ namespace DalnoVia
         protected override void Dispose(bool disposing)
         {
             //取消所有托盘任务
-            foreach (var item in TaskCancelSources)
+            lock (TaskCancelSources) foreach (var item in TaskCancelSources)
             {
                 item.Cancel();
             }

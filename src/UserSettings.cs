@@ -75,14 +75,9 @@ namespace DalnoVia
                 return;
             }
 
-
-            Close();
-
-            mainForm.VpnIcon.ShowBalloonTip(1000, "", "系统设置已保存", ToolTipIcon.Info);
-
             bool autostart = true;//设置开机启动
             // The registry is touched only when the checkbox differs from the current state. On
-            // failure the checkbox is reverted and nothing below is saved.
+            // failure the checkbox is reverted, the dialog stays open and nothing below is saved.
             if (IsStartup.Checked && !Tools.IsAutoRun())
             {
                 if (!Tools.SetAutoRun(true))
@@ -102,10 +97,14 @@ namespace DalnoVia
             if (!autostart)//开机启动设置失败
                 return;
 
+            Close();
 
-            // Both flags compare against the stored values, so they must be computed before those
-            // values are overwritten below.
-            bool localPortChanged = (MainForm.localConfig.socks5_local_port == Convert.ToInt32(Socks5Port.Text.TrimEx())) ? false : true;
+            mainForm.VpnIcon.ShowBalloonTip(1000, "", "系统设置已保存", ToolTipIcon.Info);
+
+
+            // Both flags compare against the stored values (a stored port of 0 is the default
+            // port), so they must be computed before those values are overwritten below.
+            bool localPortChanged = ((MainForm.localConfig.socks5_local_port == 0 ? Global.socks5LocalPort : MainForm.localConfig.socks5_local_port) == Convert.ToInt32(Socks5Port.Text.TrimEx())) ? false : true;
             bool localShareChanged = (MainForm.localConfig.is_local_share == LocalShare.Checked) ? false : true;
 
             MainForm.localConfig.socks5_local_port = Convert.ToInt32(Socks5Port.Text.TrimEx());

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using DalnoVia.Component;
 using DalnoVia.Library;
 using Xunit;
@@ -51,6 +52,12 @@ namespace DalnoVia.Tests
                 Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("tun on, proxy 127.0.0.1:20001")));
                 Assert.Contains("rules:\n  - DOMAIN-SUFFIX,example.org,DIRECT\n  - MATCH,PROXY", Harness.Config("mihomo-tun.yaml"));
                 Assert.True(ConfigManager.GetConfig().vpnIsOpen);
+
+                // A node chosen while rules.yaml holds a list item: the restart's error is shown, no success.
+                File.WriteAllText(TunServiceManager.RulesPath, "- MATCH,PROXY\n");
+                Item(form, "NodeListDefault").DropDownItems.Cast<ToolStripItem>().First(i => i.Text.Contains("新加坡 02")).PerformClick();
+                Assert.True(Harness.WaitFor(() => Harness.Seen("rules.yaml 每行只能包含规则内容")));
+                Assert.False(Harness.Seen("节点成功切换至"));
 
                 Item(form, "ProxyModeDirectItem").PerformClick();
                 Assert.True(Harness.WaitFor(() => !CoreRunning()));
