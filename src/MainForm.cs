@@ -654,9 +654,11 @@ namespace DalnoVia
                 {
                     VpnIcon.ShowBalloonTip(1000, "", "已解除绑定: " + email, ToolTipIcon.Info);
                 }
-                // Config is reinitialised off the UI thread, then the menu and user info are
+                // The init data is fetched off the UI thread into the config in use (not a reloaded
+                // copy, so a change made meanwhile is kept), then the menu and user info are
                 // redrawn on it.
-                localConfig = ConfigManager.InitConfig(null);
+                InitApi.GetApiData(localConfig);
+                ConfigManager.UpdateConfig(localConfig);
 
                 try
                 {
