@@ -101,7 +101,6 @@ namespace DalnoVia
 
             mainForm.VpnIcon.ShowBalloonTip(1000, "", "系统设置已保存", ToolTipIcon.Info);
 
-
             // Both flags compare against the stored values (a stored port of 0 is the default
             // port), so they must be computed before those values are overwritten below.
             bool localPortChanged = ((MainForm.localConfig.socks5_local_port == 0 ? Global.socks5LocalPort : MainForm.localConfig.socks5_local_port) == Convert.ToInt32(Socks5Port.Text.TrimEx())) ? false : true;
