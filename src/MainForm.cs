@@ -446,7 +446,7 @@ namespace DalnoVia
                     // Rebuilding items while the tray menu is shown would change it under the
                     // user's cursor, so the rebuild is deferred and run when the node dropdown
                     // next opens.
-                    if (主菜单.Visible && !allowVisibleMenuRefresh)
+                    if (MainNotifyContextMenuStrip.Visible && !allowVisibleMenuRefresh)
                     {
                         Interlocked.Exchange(ref serverMenuRefreshPending, 1);
                         return;
@@ -559,17 +559,17 @@ namespace DalnoVia
                     for (int i = 0; i < nodes.Count; i++)
                     {
                         Node x = nodes[i];
-                        var nodeText2 = x.name + " " + ConfigManager.GetLoadStatusByNodeRowIndex(i, localConfig);
+                        var itemText = x.name + " " + ConfigManager.GetLoadStatusByNodeRowIndex(i, localConfig);
                         // Nodes are tagged not logged in before not unlocked; the click handler
                         // uses the same order to send the user to login or recharge.
                         if(localConfig.user.user_id == 0)
                         {
-                            nodeText2 = "[未登录] " + nodeText2;
+                            itemText = "[未登录] " + itemText;
                         } else if (localConfig.nodeData.rows[i].connect_status != "NORMAL")
                         {
-                            nodeText2 = "[未解锁] " + nodeText2;
+                            itemText = "[未解锁] " + itemText;
                         }
-                        ToolStripMenuItem tsmi = new ToolStripMenuItem(nodeText2)
+                        ToolStripMenuItem tsmi = new ToolStripMenuItem(itemText)
                         {
                             Tag = i
                         };
@@ -729,9 +729,9 @@ namespace DalnoVia
                 }
 
             }
-            catch (Exception func_e)
+            catch (Exception ex)
             {
-                MessageBox.Show(func_e.Message, "蓝鲸加速");
+                MessageBox.Show(ex.Message, "蓝鲸加速");
             }
 
             NodeListDefault.Text = localConfig.nodeData.rows[index].name;
@@ -1061,7 +1061,7 @@ namespace DalnoVia
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void PACCN_Click(object sender, EventArgs e)
+        private void ProxyModeSkipCnItem_Click(object sender, EventArgs e)
         {
             UncheckAllProxyMode();
             ProxyModeSkipCnItem.Checked = true;
@@ -1269,14 +1269,14 @@ namespace DalnoVia
         }
 
 
-        #region google_codestyle
+        #region Windows 窗体设计器生成的代码
 
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
             VpnIcon = new System.Windows.Forms.NotifyIcon(components);
-            主菜单 = new System.Windows.Forms.ContextMenuStrip(components);
+            MainNotifyContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(components);
             VpnStatusTitleItem = new System.Windows.Forms.ToolStripMenuItem();
             toolStripSeparatorStatus = new System.Windows.Forms.ToolStripSeparator();
             ProxyModeDirectItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -1302,25 +1302,25 @@ namespace DalnoVia
             toolStripSeparatorMaintenance = new System.Windows.Forms.ToolStripSeparator();
             toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             ExitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            主菜单.SuspendLayout();
+            MainNotifyContextMenuStrip.SuspendLayout();
             SuspendLayout();
             // 
             // VpnIcon
             // 
-            VpnIcon.ContextMenuStrip = 主菜单;
+            VpnIcon.ContextMenuStrip = MainNotifyContextMenuStrip;
             VpnIcon.Icon = (System.Drawing.Icon)resources.GetObject("VpnIcon.Icon");
             VpnIcon.Text = "蓝鲸加速";
             VpnIcon.Visible = true;
             VpnIcon.MouseClick += new System.Windows.Forms.MouseEventHandler(MainNotifyIcon_MouseClick);
             // 
-            // 主菜单
+            // MainNotifyContextMenuStrip
             // 
-            主菜单.ImageScalingSize = new System.Drawing.Size(20, 20);
-            主菜单.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { VpnStatusTitleItem, toolStripSeparatorStatus, ProxyModeDirectItem, ProxyModeRuleItem, ProxyModeSkipCnItem, ProxyModeGlobalItem, ProxyModeManualItem, toolStripSeparator3, NodeListDefault, toolStripSeparator5, TimeLeft, VolumeLeft, CopyInviteTextItem, toolStripSeparator6, SetTelegramProxyItem, toolStripSeparator7, EditRulesItem, UninstallTunServiceItem, toolStripSeparatorMaintenance, SystemSettingItem, CheckUpgradeItem, VisitWebsiteItem, toolStripSeparator1, ExitToolStripMenuItem });
-            主菜单.Name = "MainNotifyContextMenuStrip";
-            主菜单.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
-            主菜单.Size = new System.Drawing.Size(269, 464);
-            主菜单.Opening += new System.ComponentModel.CancelEventHandler(MainNotifyContextMenuStrip_Opening);
+            MainNotifyContextMenuStrip.ImageScalingSize = new System.Drawing.Size(20, 20);
+            MainNotifyContextMenuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { VpnStatusTitleItem, toolStripSeparatorStatus, ProxyModeDirectItem, ProxyModeRuleItem, ProxyModeSkipCnItem, ProxyModeGlobalItem, ProxyModeManualItem, toolStripSeparator3, NodeListDefault, toolStripSeparator5, TimeLeft, VolumeLeft, CopyInviteTextItem, toolStripSeparator6, SetTelegramProxyItem, toolStripSeparator7, EditRulesItem, UninstallTunServiceItem, toolStripSeparatorMaintenance, SystemSettingItem, CheckUpgradeItem, VisitWebsiteItem, toolStripSeparator1, ExitToolStripMenuItem });
+            MainNotifyContextMenuStrip.Name = "MainNotifyContextMenuStrip";
+            MainNotifyContextMenuStrip.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
+            MainNotifyContextMenuStrip.Size = new System.Drawing.Size(269, 464);
+            MainNotifyContextMenuStrip.Opening += new System.ComponentModel.CancelEventHandler(MainNotifyContextMenuStrip_Opening);
             // 
             // VpnStatusTitleItem
             // 
@@ -1355,7 +1355,7 @@ namespace DalnoVia
             ProxyModeSkipCnItem.Name = "ProxyModeSkipCnItem";
             ProxyModeSkipCnItem.Size = new System.Drawing.Size(268, 22);
             ProxyModeSkipCnItem.Text = "绕过大陆IP模式";
-            ProxyModeSkipCnItem.Click += new System.EventHandler(PACCN_Click);
+            ProxyModeSkipCnItem.Click += new System.EventHandler(ProxyModeSkipCnItem_Click);
             // 
             // ProxyModeGlobalItem
             // 
@@ -1507,11 +1507,11 @@ namespace DalnoVia
             WindowState = System.Windows.Forms.FormWindowState.Minimized;
             FormClosing += new System.Windows.Forms.FormClosingEventHandler(MainForm_FormClosing);
             Load += new System.EventHandler(MainForm_Load);
-            主菜单.ResumeLayout(false);
+            MainNotifyContextMenuStrip.ResumeLayout(false);
             ResumeLayout(false);
         }
         private System.Windows.Forms.ToolStripMenuItem ExitToolStripMenuItem;
-        private System.Windows.Forms.ContextMenuStrip 主菜单;
+        private System.Windows.Forms.ContextMenuStrip MainNotifyContextMenuStrip;
         public System.Windows.Forms.NotifyIcon VpnIcon;
         private System.Windows.Forms.ToolStripMenuItem ProxyModeDirectItem;
         private System.Windows.Forms.ToolStripMenuItem ProxyModeManualItem;
