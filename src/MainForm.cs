@@ -104,8 +104,8 @@ namespace DalnoVia
 
         private void MainForm_Load(object sender, EventArgs e)
         {
-            DalnoVia.Library.Config config = null;
-            DalnoVia.Business.Setting.LoadConfig(ref config);
+            Config config = null;
+            Setting.LoadConfig(ref config);
 
             if (!localConfig.vpnIsOpen)
             {
@@ -927,9 +927,7 @@ namespace DalnoVia
             //关闭vpn服务线程
             tasks.Add(Task.Run(() => 
             {
-                DalnoVia.Business.VpnService.StopAll();
-            }));
-            tasks.Add(Task.Run(() => {
+                VpnService.StopAll();
             }));
 
             //取消所有任务
@@ -1027,7 +1025,7 @@ namespace DalnoVia
             if (e.Button == MouseButtons.Left)
             {
                 //使用托盘菜单代替
-                DalnoVia.Business.MainView.ShowMenu(this);
+                MainView.ShowMenu(this);
             }
         }
 

@@ -93,7 +93,7 @@ namespace DalnoVia
             // duplicates.
             if (!IsDuplicateInstance())
             {
-                Tools.SaveLog($"Main exe start up " + Tools.GetVersionMainNumber());
+                Tools.SaveLog("Main exe start up " + Tools.GetVersionMainNumber());
                 string lang = Tools.RegReadValue("Software\\CalriRaVPNGUI", "CurrentLanguage", "zh-Hans");
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);

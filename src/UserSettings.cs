@@ -103,8 +103,8 @@ namespace DalnoVia
 
             // Both flags compare against the stored values (a stored port of 0 is the default
             // port), so they must be computed before those values are overwritten below.
-            bool localPortChanged = ((MainForm.localConfig.socks5_local_port == 0 ? Global.socks5LocalPort : MainForm.localConfig.socks5_local_port) == Convert.ToInt32(Socks5Port.Text.TrimEx())) ? false : true;
-            bool localShareChanged = (MainForm.localConfig.is_local_share == LocalShare.Checked) ? false : true;
+            bool localPortChanged = (MainForm.localConfig.socks5_local_port == 0 ? Global.socks5LocalPort : MainForm.localConfig.socks5_local_port) != Convert.ToInt32(Socks5Port.Text.TrimEx());
+            bool localShareChanged = MainForm.localConfig.is_local_share != LocalShare.Checked;
 
             MainForm.localConfig.socks5_local_port = Convert.ToInt32(Socks5Port.Text.TrimEx());
             MainForm.localConfig.is_autostart = IsStartup.Checked;
@@ -112,7 +112,7 @@ namespace DalnoVia
 
 
             // The handler runs on a thread-pool thread, so any control access there needs Invoke.
-            var task = System.Threading.Tasks.Task.Run(() => //异步执行
+            System.Threading.Tasks.Task.Run(() => //异步执行
             {
                 MainFormEvent.Invoke(this, new UserSettingsEventArgs() { config = MainForm.localConfig, portChanged = localPortChanged, localShareChanged = localShareChanged });
             });

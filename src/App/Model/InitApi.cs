@@ -21,10 +21,10 @@ namespace DalnoVia.App.Model
         {
             // ApiPath ends in '?', so the stored version becomes the first query parameter, e.g.
             // "/system/default/init?config_version=" followed by the version.
-            var respone = DalnoVia.App.Library.Api.Get(InitApi.ApiPath+"config_version="+ config.init.config_version, config, 3);
-            if (respone.IsSuccess && respone.IsJson)
+            var response = Api.Get(ApiPath+"config_version="+ config.init.config_version, config, 3);
+            if (response.IsSuccess && response.IsJson)
             {
-                InitApiData initApiData = JsonConvert.DeserializeObject<InitApiData>(respone.Body);
+                InitApiData initApiData = JsonConvert.DeserializeObject<InitApiData>(response.Body);
 
                 if (initApiData.code == 0)
                 {

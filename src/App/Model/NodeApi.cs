@@ -30,10 +30,10 @@ namespace DalnoVia.App.Model
         /// </summary>
         public static bool GetApiData(LocalConfig config)
         {
-            var respone = DalnoVia.App.Library.Api.Get(NodeApi.ApiPath, config, 3);
-            if (respone.IsSuccess && respone.IsJson)
+            var response = Api.Get(ApiPath, config, 3);
+            if (response.IsSuccess && response.IsJson)
             {
-                NodeApiData nodeApiData = JsonConvert.DeserializeObject<NodeApiData>(respone.Body);
+                NodeApiData nodeApiData = JsonConvert.DeserializeObject<NodeApiData>(response.Body);
 
                 if (nodeApiData.code == 0)
                 {

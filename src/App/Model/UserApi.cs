@@ -20,10 +20,10 @@ namespace DalnoVia.App.Model
         /// </summary>
         public static bool GetApiData(LocalConfig config)
         {
-            var respone = DalnoVia.App.Library.Api.Get(UserApi.ApiPath, config, 3);
-            if (respone.IsSuccess && respone.IsJson)
+            var response = Api.Get(ApiPath, config, 3);
+            if (response.IsSuccess && response.IsJson)
             {
-                UserApiData userApiData = JsonConvert.DeserializeObject<UserApiData>(respone.Body);
+                UserApiData userApiData = JsonConvert.DeserializeObject<UserApiData>(response.Body);
                 if (userApiData.code == 0)
                 {
                     config.user = userApiData.data;
