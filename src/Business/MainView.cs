@@ -15,10 +15,10 @@ namespace DalnoVia.Business
         /// ShowContextMenu on VpnIcon through reflection. If that method is not found, GetMethod
         /// returns null and Invoke throws.
         /// </summary>
-        public static void ShowMenu(MainForm that)
+        public static void ShowMenu(MainForm mainForm)
         {
             //自定义托盘图标的右键菜单弹出方法
-            typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(that.VpnIcon, null);
+            typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(mainForm.VpnIcon, null);
         }
 
         //弹出信息   

@@ -325,10 +325,10 @@ namespace DalnoVia.Component
 
         internal static int Uninstall()
         {
-            int exitCode = RunSc("stop", ServiceName);
-            if (exitCode != 0 && exitCode != 1060 && exitCode != 1062) return exitCode;
-            exitCode = RunSc("delete", ServiceName);
             const int ERROR_SERVICE_DOES_NOT_EXIST = 1060;
+            int exitCode = RunSc("stop", ServiceName);
+            if (exitCode != 0 && exitCode != ERROR_SERVICE_DOES_NOT_EXIST && exitCode != 1062) return exitCode;
+            exitCode = RunSc("delete", ServiceName);
             const int ERROR_SERVICE_MARKED_FOR_DELETE = 1072;
             return exitCode == ERROR_SERVICE_DOES_NOT_EXIST || exitCode == ERROR_SERVICE_MARKED_FOR_DELETE ? 0 : exitCode;
         }
@@ -368,7 +368,7 @@ namespace DalnoVia.Component
 
         internal CalriRaTunService(string mihomoPath, string configPath, string statePath)
         {
-            ServiceName = "DalnoViaTun";
+            ServiceName = TunServiceManager.ServiceName;
             CanStop = true;
             this.mihomoPath = mihomoPath;
             this.configPath = configPath;
