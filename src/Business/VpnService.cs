@@ -35,7 +35,7 @@ namespace DalnoVia.Business
                     File.WriteAllText(ManualConfigPath, Socks5.BuildMihomoConfig(ConfigManager.GetConfig(), false, null, false), new UTF8Encoding(false));
                     Process process = Process.Start(new ProcessStartInfo
                     {
-                        FileName = Tools.GetTempPath("ww_mihomo.exe"),
+                        FileName = Tools.GetBinsPath("ww_mihomo.exe"),
                         Arguments = "-d \"" + ConfigManager.filePath + "\" -f \"" + ManualConfigPath + "\"",
                         WorkingDirectory = ConfigManager.filePath,
                         UseShellExecute = false,

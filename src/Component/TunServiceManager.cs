@@ -34,7 +34,7 @@ namespace DalnoVia.Component
 
         internal static string RuleTemplatePath
         {
-            get { return Tools.GetTempPath("mihomo-rule.yaml"); }
+            get { return Tools.GetBinsPath("mihomo-rule.yaml"); }
         }
 
         internal static string RulesPath
@@ -139,7 +139,7 @@ namespace DalnoVia.Component
                 startInfo.FileName = Application.ExecutablePath;
                 startInfo.Arguments = installed
                     ? "--start-tun-service"
-                    : "--install-tun-service " + Quote(Tools.GetTempPath("ww_mihomo.exe")) + " " + Quote(RuntimeConfigPath) + " " + Quote(StatePath);
+                    : "--install-tun-service " + Quote(Tools.GetBinsPath("ww_mihomo.exe")) + " " + Quote(RuntimeConfigPath) + " " + Quote(StatePath);
                 startInfo.UseShellExecute = true;
                 startInfo.Verb = "runas";
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -211,7 +211,7 @@ namespace DalnoVia.Component
             string customRules = ruleMode ? LoadRuleConfig() : null;
             if (geoIpMode)
             {
-                string sourceGeoIp = Tools.GetTempPath("geoip.metadb");
+                string sourceGeoIp = Tools.GetBinsPath("geoip.metadb");
                 if (!File.Exists(sourceGeoIp)) throw new FileNotFoundException("缺少 TUN 规则模式所需的 GeoIP 数据库。", sourceGeoIp);
                 if (!File.Exists(GeoIpPath) || new FileInfo(GeoIpPath).Length != new FileInfo(sourceGeoIp).Length)
                 {

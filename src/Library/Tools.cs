@@ -30,7 +30,7 @@ namespace DalnoVia.Library
         /// <summary>
         /// A file in the program's Bins folder (the core, its rule template and GeoIP data).
         /// </summary>
-        public static string GetTempPath(string name)
+        public static string GetBinsPath(string name)
         {
             return Path.Combine(GetExePath(), "Bins", name);
         }

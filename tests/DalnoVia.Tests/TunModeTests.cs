@@ -16,7 +16,7 @@ namespace DalnoVia.Tests
         public InstalledTunService()
         {
             Harness.Reset();
-            Assert.Equal(0, Harness.Run("--install-tun-service \"" + Tools.GetTempPath("ww_mihomo.exe") + "\" \""
+            Assert.Equal(0, Harness.Run("--install-tun-service \"" + Tools.GetBinsPath("ww_mihomo.exe") + "\" \""
                 + TunServiceManager.RuntimeConfigPath + "\" \"" + TunServiceManager.StatePath + "\""));
         }
 
@@ -78,7 +78,7 @@ namespace DalnoVia.Tests
 
             Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("tun on")));
             Assert.EndsWith("rules:\n  - GEOIP,CN,DIRECT\n  - MATCH,PROXY\n", Harness.Config("mihomo-tun.yaml"));
-            Assert.Equal(File.ReadAllText(Tools.GetTempPath("geoip.metadb")), Harness.Config("geoip.metadb"));
+            Assert.Equal(File.ReadAllText(Tools.GetBinsPath("geoip.metadb")), Harness.Config("geoip.metadb"));
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace DalnoVia.Tests
         [Fact]
         public void ServiceSwitchesInstallStartAndUninstallThroughSc()
         {
-            Assert.Equal(0, Harness.Run("--install-tun-service \"" + Tools.GetTempPath("ww_mihomo.exe") + "\" \"" + config + "\" \"" + state + "\""));
+            Assert.Equal(0, Harness.Run("--install-tun-service \"" + Tools.GetBinsPath("ww_mihomo.exe") + "\" \"" + config + "\" \"" + state + "\""));
             Assert.True(TunServiceManager.IsInstalled());
             Assert.True(Harness.WaitFor(() => File.Exists(Path.Combine(folder, "ww_mihomo.log"))));
             // The service runs the copies kept in Program Files, not the files of the user's folder.
@@ -59,7 +59,7 @@ namespace DalnoVia.Tests
         [Fact]
         public void ServiceFollowsTheStateFileAndAnswersDisable()
         {
-            CalriRaTunService service = new CalriRaTunService(Tools.GetTempPath("ww_mihomo.exe"), config, state);
+            CalriRaTunService service = new CalriRaTunService(Tools.GetBinsPath("ww_mihomo.exe"), config, state);
             MethodInfo onStart = typeof(CalriRaTunService).GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance);
             MethodInfo onStop = typeof(CalriRaTunService).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance);
 
