@@ -325,7 +325,7 @@ namespace DalnoVia
                     }
                 }));
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -364,7 +364,7 @@ namespace DalnoVia
                     RefreshServersMenu();
                 });
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -402,7 +402,7 @@ namespace DalnoVia
 
                     });
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -470,7 +470,7 @@ namespace DalnoVia
                     serverMenuSignature = nextSignature;
                 }));
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -588,7 +588,7 @@ namespace DalnoVia
                     NodeListDefault.DropDownItems.AddRange(tsmiList.ToArray());
                 }));
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -671,7 +671,7 @@ namespace DalnoVia
                         CloseVpn(true,updateConfig: false);
                     }));
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             });
@@ -774,7 +774,7 @@ namespace DalnoVia
                     }
                 }));
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -782,7 +782,7 @@ namespace DalnoVia
 
         private void VolumeLeft_Click(object sender, EventArgs e)
         {
-            Tools.OpenUrlByExplorer(MainForm.localConfig.init.app_h5_pages.go_recharge);
+            Tools.OpenUrlByExplorer(localConfig.init.app_h5_pages.go_recharge);
         }
 
         /// <summary>
