@@ -16,7 +16,7 @@ namespace DalnoVia.Library
         public static int socks5LocalPort = 1080;
         public static string socks5LocalAddr = "127.0.0.1";
         public static string Loopback = "127.0.0.1";
-        public static ProxyType proxyType = ProxyType.RULE;
+        public static ProxyType proxyType = ProxyType.DIRECT;
         public static bool vpnServiceEnabled = false;
         public static Mutex mutexObj;
     }

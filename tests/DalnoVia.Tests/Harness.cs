@@ -108,7 +108,7 @@ namespace DalnoVia.Tests
             VpnService.StopAll();
             if (Directory.Exists(ConfigManager.filePath)) Directory.Delete(ConfigManager.filePath, true);
             File.Delete(Path.Combine(Bin, "opened"));
-            Global.proxyType = ProxyType.RULE;
+            Global.proxyType = ProxyType.DIRECT;
             Global.vpnServiceEnabled = false;
             Global.socks5LocalPort = 1080;
             Global.socks5LocalAddr = "127.0.0.1";

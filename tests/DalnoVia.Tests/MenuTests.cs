@@ -109,23 +109,28 @@ namespace DalnoVia.Tests
         }
 
         [Fact]
-        public void NodeListUnlocksFreeNodesAndChoosingOneRestartsTheVpn()
+        public void NodeListUnlocksFreeNodesAndChoosingOneRestartsOnlyAnOpenVpn()
         {
             MainForm form = StartBound();
-            Item(form, "ProxyModeManualItem").PerformClick();
             ToolStripMenuItem nodes = Item(form, "NodeListDefault");
+            Entry(nodes, "新加坡 02 拥挤").PerformClick();
+            Harness.Pump(500);
+            Assert.False(Harness.Config("tun-service.state").StartsWith("enabled"));
+            Assert.Null(Core());
+            Assert.False(ConfigManager.GetConfig().vpnIsOpen);
 
+            Item(form, "ProxyModeManualItem").PerformClick();
             Entry(nodes, "[未解锁] 洛杉矶 VIP 正常").PerformClick();
             Assert.True(Harness.WaitFor(() => Harness.Opened().Contains("/recharge")));
             Process core = Core();
-            Entry(nodes, "东京 01 空闲").PerformClick();
+            Entry(nodes, "新加坡 02 拥挤").PerformClick();
             Harness.Pump(500);
             Assert.Same(core, Core());
 
-            Entry(nodes, "新加坡 02 拥挤").PerformClick();
-            Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("proxy 127.0.0.1:20002")));
-            Assert.Equal(1, ConfigManager.GetConfig().currentNodeConfig.index);
-            Assert.Equal("新加坡 02", nodes.Text);
+            Entry(nodes, "东京 01 空闲").PerformClick();
+            Assert.True(Harness.WaitFor(() => Harness.Config("ww_mihomo.log").Contains("proxy 127.0.0.1:20001")));
+            Assert.Equal(0, ConfigManager.GetConfig().currentNodeConfig.index);
+            Assert.Equal("东京 01", nodes.Text);
         }
 
         [Fact]
