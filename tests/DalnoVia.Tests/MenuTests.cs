@@ -117,7 +117,7 @@ namespace DalnoVia.Tests
             Harness.Pump(500);
             Assert.False(Harness.Config("tun-service.state").StartsWith("enabled"));
             Assert.Null(Core());
-            Assert.False(ConfigManager.GetConfig().vpnIsOpen);
+            AssertShownAndSaved(form, "closeIcon", false, 0);
 
             Item(form, "ProxyModeManualItem").PerformClick();
             Entry(nodes, "[未解锁] 洛杉矶 VIP 正常").PerformClick();
